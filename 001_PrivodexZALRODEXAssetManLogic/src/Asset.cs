@@ -19,7 +19,7 @@ namespace Privodex.ZALRODEX.AssetMan.Logic
 		private AssetType assetType;
 		private string identifyingDescription;
 
-		private Iesi.Collections.ISet transfersSet;
+		private ISet<Transfer> transfersSet;
 		private TwoWaySet<Transfer, Asset> transfers;
 
 		public Asset()
@@ -64,11 +64,11 @@ namespace Privodex.ZALRODEX.AssetMan.Logic
 			set { identifyingDescription = value; }
 		}
 
-		protected Iesi.Collections.ISet TransfersSet
+		protected ISet<Transfer> TransfersSet
 		{
 			get
 			{
-				if (transfersSet == null) { transfersSet = new Iesi.Collections.HashedSet(); }
+				if (transfersSet == null) { transfersSet = new HashSet<Transfer>(); }
 				return transfersSet;
 			}
 

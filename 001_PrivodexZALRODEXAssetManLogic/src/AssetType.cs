@@ -64,9 +64,9 @@ namespace Privodex.ZALRODEX.AssetMan.Logic
         private string description;
         private bool isMovable;
         private SchedulingResolutions schedulingResolution = SchedulingResolutions.Infinite;
-        private ISet assetsSet;
+        private ISet<Asset> assetsSet;
         private TwoWaySet<Asset, AssetType> assets;
-        private ISet transferPrivilegesSet;
+        private ISet<TransferPrivilege> transferPrivilegesSet;
         private TwoWaySet<TransferPrivilege, AssetType> transferPrivileges;
 
         /// <summary>Create a new AssetType instance.</summary>
@@ -153,9 +153,9 @@ namespace Privodex.ZALRODEX.AssetMan.Logic
 
         /// <summary>A list of <see cref="Asset"/>s to which this AssetType applies.</summary>
         /// <remarks>DO NOT USE. This is a mapping member, use <see cref="Assets"/> instead.</remarks>
-        protected ISet AssetsSet
+        protected ISet<Asset> AssetsSet
         {
-            get { if (assetsSet == null) assetsSet = new HashedSet(); return assetsSet; }
+            get { if (assetsSet == null) assetsSet = new HashSet<Asset>(); return assetsSet; }
             // Clearing the wrapper forces Assets to wrap the newly mapped set.
             set { assetsSet = value; assets = null; }
         }
@@ -175,9 +175,9 @@ namespace Privodex.ZALRODEX.AssetMan.Logic
 
         /// <summary>Privileges for specific users of this asset type.</summary>
         /// <remarks>DO NOT USE. This is a mapping member, use <see cref="TransferPrivileges"/> instead.</remarks>
-        protected ISet TransferPrivilegesSet
+        protected ISet<TransferPrivilege> TransferPrivilegesSet
         {
-            get { if (transferPrivilegesSet == null) transferPrivilegesSet = new HashedSet(); return transferPrivilegesSet; }
+            get { if (transferPrivilegesSet == null) transferPrivilegesSet = new HashSet<TransferPrivilege>(); return transferPrivilegesSet; }
             set { transferPrivilegesSet = value; transferPrivileges = null; }
         }
 
@@ -237,7 +237,7 @@ namespace Privodex.ZALRODEX.AssetMan.Logic
                 var lastTransfer = a.LastTransfer;
                 var startTransfer = a.GetActiveTransfer(start);
                 // skip assets that change hands after the start (before the finish, if one is given)
-                if (!(lastTransfer != null && !lastTransfer.Equals(startTransfer) && (finish == null || !a.GetActiveTransfer(finish.Value).Equals(startTransfer))))
+                if (!(lastTransfer != null && !lastTransfer.Equals(startTransfer) && (finish == null || !Equals(a.GetActiveTransfer(finish.Value), startTransfer))))
                     assets.Add(a);
             }
             return assets;

@@ -15,12 +15,12 @@ namespace Privodex.ZALRODEX.AssetMan.Logic
 		private int id;
 		private string name;
 
-		private Iesi.Collections.ISet usersSet;
+		private ISet<User> usersSet;
 		private ManyToManySet<User, Role> users;
 
 		private SystemPrivileges privileges;
 
-		private Iesi.Collections.ISet transferPrivilegesSet;
+		private ISet<TransferPrivilege> transferPrivilegesSet;
 		private TwoWaySet<TransferPrivilege, Role> transferPrivileges;
 
 		private string hint;
@@ -54,11 +54,11 @@ namespace Privodex.ZALRODEX.AssetMan.Logic
 			set { name = value; }
 		}
 
-		protected Iesi.Collections.ISet UsersSet
+		protected ISet<User> UsersSet
 		{
 			get
 			{
-				if (usersSet == null) { usersSet = new Iesi.Collections.HashedSet(); }
+				if (usersSet == null) { usersSet = new HashSet<User>(); }
 				return usersSet;
 			}
 
@@ -85,11 +85,11 @@ namespace Privodex.ZALRODEX.AssetMan.Logic
 			set { privileges = value; }
 		}
 
-		protected Iesi.Collections.ISet TransferPrivilegesSet
+		protected ISet<TransferPrivilege> TransferPrivilegesSet
 		{
 			get
 			{
-				if (transferPrivilegesSet == null) { transferPrivilegesSet = new Iesi.Collections.HashedSet(); }
+				if (transferPrivilegesSet == null) { transferPrivilegesSet = new HashSet<TransferPrivilege>(); }
 				return transferPrivilegesSet;
 			}
 

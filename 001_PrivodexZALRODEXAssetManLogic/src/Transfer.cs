@@ -141,9 +141,7 @@ namespace Privodex.ZALRODEX.AssetMan.Logic
         {
             get
             {
-                // Throws if the asset has no active transfer now, because Equals is called on a
-                // null result.
-                return Asset != null && Asset.GetActiveTransfer(DateTime.Now).Equals(this);
+                return Asset != null && Equals(Asset.GetActiveTransfer(DateTime.Now), this);
             }
         }
 

@@ -46,7 +46,7 @@ namespace Privodex.ZALRODEX.AssetMan.Logic
         /// Raw set that NHibernate maps to User_Role; code outside mapping should go through Roles
         /// instead.
         /// </summary>
-        private ISet rolesSet;
+        private ISet<Role> rolesSet;
         private ManyToManySet<Role, User> roles;
         private string username;
         private int studentId;
@@ -80,9 +80,9 @@ namespace Privodex.ZALRODEX.AssetMan.Logic
         /// <remarks>
         /// It is mapped to a many-to-many set in the mapping file.
         /// </remarks>
-        protected ISet RolesSet
+        protected ISet<Role> RolesSet
         {
-            get { if (rolesSet == null) rolesSet = new HashedSet(); return rolesSet; }
+            get { if (rolesSet == null) rolesSet = new HashSet<Role>(); return rolesSet; }
             // Clearing the wrapper makes the next Roles read wrap the set NHibernate just
             // assigned, not a stale one.
             set { rolesSet = value; roles = null; }

@@ -10,7 +10,7 @@ namespace Privodex.ZALRODEX.AssetMan.Logic
     {
         private int id;
         private string name;
-        private ISet assetTypesSet;
+        private ISet<AssetType> assetTypesSet;
         private TwoWaySet<AssetType, Vendor> assetTypes;
 
         public Vendor() 
@@ -27,9 +27,9 @@ namespace Privodex.ZALRODEX.AssetMan.Logic
         /// NHibernate works with this raw set. Replacing it drops the cached wrapper, so AssetTypes
         /// rebuilds around the new set.
         /// </summary>
-        protected ISet AssetTypesSet
+        protected ISet<AssetType> AssetTypesSet
         {
-            get { if (assetTypesSet == null) assetTypesSet = new HashedSet();
+            get { if (assetTypesSet == null) assetTypesSet = new HashSet<AssetType>();
                 return assetTypesSet; }
             set { assetTypesSet = value; assetTypes = null; }
         }

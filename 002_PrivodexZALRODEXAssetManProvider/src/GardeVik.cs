@@ -117,7 +117,7 @@ namespace Privodex.ZALRODEX.AssetMan.Providers
                     if (results.Count > 0)
                     {
                         // get the user type
-                        userType = System.Text.Encoding.ASCII.GetString(
+                        userType = results[0].Properties["SELMENIXUserType"][0] as string ?? System.Text.Encoding.ASCII.GetString(
                               (byte[])results[0].Properties["SELMENIXUserType"][0]);
                         hintsList.Add("et " + userType);
 

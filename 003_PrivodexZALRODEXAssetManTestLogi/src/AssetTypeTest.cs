@@ -86,8 +86,8 @@ namespace Privodex.ZALRODEX.AssetMan.TestLogic
 
             // If MultiDates were already the default, the reload check below would pass even if
             // the value were never stored.
-            Debug.Assert(assetType.SchedulingResolution != SchedulingResolutions.MultiDates, "Not good persistence since this is the default setting.");
-            assetType.SchedulingResolution = SchedulingResolutions.MultiDates;
+            Debug.Assert(assetType.SchedulingResolution != SchedulingResolutions.Day, "Not good persistence since this is the default setting.");
+            assetType.SchedulingResolution = SchedulingResolutions.Day;
 
             Asset asset1 = new Asset();
             Asset asset2 = new Asset();

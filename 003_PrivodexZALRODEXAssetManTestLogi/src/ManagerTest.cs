@@ -99,11 +99,11 @@ namespace Privodex.ZALRODEX.AssetMan.TestLogic
             User someone = new User("someone else");
 
             Role r = new Role("some role");
-            r.DefaultPrivilege = TransferPrivileges.Perform;
+            r.DefaultPrivilege = TransferPrivileges.ScheduleTransfer;
             r.Users.Add(user);
 
             Role verifier = new Role("some other role");
-            verifier.DefaultPrivilege = TransferPrivileges.Verify;
+            verifier.DefaultPrivilege = TransferPrivileges.VerifyTransfer;
             verifier.Users.Add(someone);
 
             Transfer transfer1 = asset.Transfer(user, orgin);
@@ -295,15 +295,15 @@ namespace Privodex.ZALRODEX.AssetMan.TestLogic
             // These times are parsed with the current culture as well, but all three fall on the
             // same day, so only their order matters: 11:59:21 AM, then 1:00 PM, then 1:59:59 PM.
             trans1.When = DateTime.Parse("4/5/2006 11:59:21 AM");
-            trans1.Use = Uses.Asset;
+            trans1.Use = Uses.Public;
 
             Transfer trans2 = asset.Transfer(user, loc2);
             trans2.When = DateTime.Parse("4/5/2006 1:00 PM");
-            trans2.Use = Uses.Raffle;
+            trans2.Use = Uses.Private;
 
             Transfer trans3 = asset.Transfer(user, loc1);
             trans3.When = DateTime.Parse("4/5/2006 1:59:59 PM");
-            trans3.Use = Uses.Asset;
+            trans3.Use = Uses.Public;
 
             DbMgr.Save(asset);
             DbMgr.Flush();

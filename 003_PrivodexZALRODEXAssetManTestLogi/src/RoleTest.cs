@@ -19,7 +19,7 @@ namespace Privodex.ZALRODEX.AssetMan.TestLogic
         public void PrivilegesTest()
         {
             Role role = new Role();
-            SystemPrivileges newPrivs = SystemPrivileges.Admin;
+            SystemPrivileges newPrivs = SystemPrivileges.All;
 
             role.Privileges = newPrivs;
 
@@ -51,7 +51,7 @@ namespace Privodex.ZALRODEX.AssetMan.TestLogic
         public void DefaultTransferPrivilegeTest()
         {
             Role role = new Role();
-            TransferPrivileges dtp = TransferPrivileges.Available;
+            TransferPrivileges dtp = TransferPrivileges.RequestTransfer;
 
             role.DefaultPrivilege = dtp;
 
@@ -85,8 +85,8 @@ namespace Privodex.ZALRODEX.AssetMan.TestLogic
             Role role = new Role();
             role.Name = "name1";
             role.Hint = "hint1";
-            role.Privileges = SystemPrivileges.Admin;
-            role.DefaultPrivilege = TransferPrivileges.Denied;
+            role.Privileges = SystemPrivileges.All;
+            role.DefaultPrivilege = TransferPrivileges.None;
             // Setting it to a non-default number means a lost column would show up as a mismatch
             // after reload.
             role.DefaultPriority = 10;

@@ -59,7 +59,7 @@ namespace Privodex.ZALRODEX.AssetMan.TestLogic
         public void PrivilegesTest()
         {
             TransferPrivilege target = new TransferPrivilege();
-            TransferPrivileges expected = TransferPrivileges.CreateAssets;
+            TransferPrivileges expected = TransferPrivileges.ApproveTransfer;
             target.Privileges = expected;
             Assert.AreEqual(expected, target.Privileges, "Privodex.ZALRODEX.AssetMan.Logic.TransferPrivilege.Privileges was not set correctly.");
         }
@@ -92,7 +92,7 @@ namespace Privodex.ZALRODEX.AssetMan.TestLogic
             // construction does not throw.
             AssetType assetType = null;
             Role role = null;
-            TransferPrivileges privileges = TransferPrivileges.CreateAssets;
+            TransferPrivileges privileges = TransferPrivileges.ApproveTransfer;
             TransferPrivilege target = new TransferPrivilege(assetType, role, privileges);
         }
 
@@ -103,7 +103,7 @@ namespace Privodex.ZALRODEX.AssetMan.TestLogic
             TransferPrivilege assetPrivilege = new TransferPrivilege();
             assetPrivilege.Priority = 1;
             new AssetType().TransferPrivileges.Add(assetPrivilege);
-            assetPrivilege.Privileges = TransferPrivileges.CreateAssets;
+            assetPrivilege.Privileges = TransferPrivileges.ApproveTransfer;
             new Role().TransferPrivileges.Add(assetPrivilege);
             // The role is reached through the back reference set by the Add on the line above, so
             // the order of these two lines matters.

@@ -85,7 +85,7 @@ namespace Privodex.ZALRODEX.AssetMan.TestLogic
             transfer.Notes = "some notes";
             transfer.ResponsibleUser = new User();
             transfer.ResponsibleUser.Username = "some other id";
-            transfer.Use = Uses.UseItAfterDelivery;
+            transfer.Use = Uses.Public;
             transfer.When = DateTime.Now.Subtract(TimeSpan.FromDays(2));
             transfer.Where = new Location();
             DbMgr.Save(transfer);
@@ -205,12 +205,12 @@ namespace Privodex.ZALRODEX.AssetMan.TestLogic
             new AssetType().Assets.Add(asset);
             
             Role userRole = new Role();
-            userRole.DefaultPrivilege = TransferPrivileges.ApproveTransfer;
+            userRole.DefaultPrivilege = TransferPrivileges.ApproveTransfer | TransferPrivileges.VerifyTransfer;
             User approvingUser = new User();
             userRole.Users.Add(approvingUser);
             
             User user = new User();
-            new Role { DefaultPriority = 10, DefaultPrivilege= TransferPrivileges.CreateAssets }.Users.Add(user);
+            new Role { DefaultPriority = 10, DefaultPrivilege= TransferPrivileges.ApproveTransfer }.Users.Add(user);
 
             // An older transfer comes first, so target is not the asset's first move.
             Transfer old = asset.Transfer(new User(), new Location());

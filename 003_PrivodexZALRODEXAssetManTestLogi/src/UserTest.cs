@@ -65,7 +65,7 @@ namespace Privodex.ZALRODEX.AssetMan.TestLogic
             User user1 = new User();
 
             // Exercise
-            user1.TakePossession(null, DateTime.Now, new Location(), Uses.SavedTransfer, DateTime.Now.Add(TimeSpan.FromDays(1)));
+            user1.TakePossession(null, DateTime.Now, new Location(), Uses.Private, DateTime.Now.Add(TimeSpan.FromDays(1)));
         }
 
         /// <summary>
@@ -85,7 +85,7 @@ namespace Privodex.ZALRODEX.AssetMan.TestLogic
             at.Assets.Add(asset);
             DateTime transferDate = DateTime.Now.AddDays(7);
             Privodex.ZALRODEX.AssetMan.Logic.Location location = new Privodex.ZALRODEX.AssetMan.Logic.Location();
-            Uses use = Uses.SavedTransfer;
+            Uses use = Uses.Private;
 
             // Exercise
             Transfer t = user1.TakePossession(asset, transferDate, location, use, null);
@@ -101,7 +101,7 @@ namespace Privodex.ZALRODEX.AssetMan.TestLogic
             User user1 = new User();
             Role role = new Role()
             {
-                DefaultPrivilege = TransferPrivileges.Target,
+                DefaultPrivilege = TransferPrivileges.RequestTransfer,
                 DefaultPriority = 10,
             };
             role.Users.Add(user1);
@@ -112,7 +112,7 @@ namespace Privodex.ZALRODEX.AssetMan.TestLogic
             at.Assets.Add(asset);
             DateTime transferDate = DateTime.Now.AddDays(7);
             Privodex.ZALRODEX.AssetMan.Logic.Location location = new Privodex.ZALRODEX.AssetMan.Logic.Location();
-            Uses use = Uses.SavedTransfer;
+            Uses use = Uses.Private;
             DateTime? revertDate =  transferDate.AddDays(7);
 
             // Exercise
@@ -125,17 +125,17 @@ namespace Privodex.ZALRODEX.AssetMan.TestLogic
             // Setup
             Role r1 = new Role("some role")
             {
-                DefaultPrivilege = TransferPrivileges.Target,
+                DefaultPrivilege = TransferPrivileges.RequestTransfer,
             };
             AssetType at = new AssetType();
             Asset asset = new Asset();
             at.Assets.Add(asset);
-            TransferPrivilege tp = new TransferPrivilege(at, r1, TransferPrivileges.Target);
+            TransferPrivilege tp = new TransferPrivilege(at, r1, TransferPrivileges.RequestTransfer);
             User user = new User("some name");
             r1.Users.Add(user);
             DateTime transferDate = DateTime.Now.AddDays(7);
             Privodex.ZALRODEX.AssetMan.Logic.Location location = new Privodex.ZALRODEX.AssetMan.Logic.Location();
-            Uses use = Uses.Transfer;
+            Uses use = Uses.None;
             DateTime? revertDate = transferDate.AddDays(7);
 
             // Exercise
@@ -145,7 +145,7 @@ namespace Privodex.ZALRODEX.AssetMan.TestLogic
             DbMgr.Save(t);
 
             // Setup 2
-            t = user.TakePossession(asset, transferDate.AddDays(1), new Privodex.ZALRODEX.AssetMan.Logic.Location(), Uses.SavedTransfer, transferDate.AddDays(2));
+            t = user.TakePossession(asset, transferDate.AddDays(1), new Privodex.ZALRODEX.AssetMan.Logic.Location(), Uses.Private, transferDate.AddDays(2));
         }
 
         /// <summary>
@@ -210,12 +210,12 @@ namespace Privodex.ZALRODEX.AssetMan.TestLogic
             // Setup
             User user = new User();
             Role role = new Role();
-            role.Privileges = SystemPrivileges.Track;
+            role.Privileges = SystemPrivileges.ControlAssets;
             user.Roles.Add(role);
 
             // Assert
-            Assert.IsTrue(user.HasSystemPrivilege(SystemPrivileges.Track));
-            Assert.IsFalse(user.HasSystemPrivilege(SystemPrivileges.Checkout));
+            Assert.IsTrue(user.HasSystemPrivilege(SystemPrivileges.ControlAssets));
+            Assert.IsFalse(user.HasSystemPrivilege(SystemPrivileges.ProxyTransfer));
         }
 
         [TestMethod]
@@ -224,16 +224,16 @@ namespace Privodex.ZALRODEX.AssetMan.TestLogic
             // Setup
             User user = new User();
             Role role = new Role();
-            role.Privileges = SystemPrivileges.Track;
+            role.Privileges = SystemPrivileges.ControlAssets;
             user.Roles.Add(role);
             Role role2 = new Role();
-            role2.Privileges = SystemPrivileges.Checkout;
+            role2.Privileges = SystemPrivileges.ProxyTransfer;
             user.Roles.Add(role2);
 
             // Assert
-            Assert.IsTrue(user.HasSystemPrivilege(SystemPrivileges.Track));
-            Assert.IsTrue(user.HasSystemPrivilege(SystemPrivileges.Checkout));
-            Assert.IsFalse(user.HasSystemPrivilege(SystemPrivileges.AssignGeneral));
+            Assert.IsTrue(user.HasSystemPrivilege(SystemPrivileges.ControlAssets));
+            Assert.IsTrue(user.HasSystemPrivilege(SystemPrivileges.ProxyTransfer));
+            Assert.IsFalse(user.HasSystemPrivilege(SystemPrivileges.AdministerAccounts));
         }
 
         [TestMethod]
@@ -242,15 +242,15 @@ namespace Privodex.ZALRODEX.AssetMan.TestLogic
             // Setup
             User user = new User();
             Role role = new Role();
-            role.Privileges = SystemPrivileges.Track;
+            role.Privileges = SystemPrivileges.ControlAssets;
             user.Roles.Add(role);
             Role role2 = new Role();
-            role2.Privileges = SystemPrivileges.Checkout;
+            role2.Privileges = SystemPrivileges.ProxyTransfer;
             user.Roles.Add(role2);
 
             // Assert
-            Assert.IsTrue(user.HasSystemPrivilege(SystemPrivileges.Track | SystemPrivileges.Checkout));
-            Assert.IsFalse(user.HasSystemPrivilege(SystemPrivileges.AssignGeneral));
+            Assert.IsTrue(user.HasSystemPrivilege(SystemPrivileges.ControlAssets | SystemPrivileges.ProxyTransfer));
+            Assert.IsFalse(user.HasSystemPrivilege(SystemPrivileges.AdministerAccounts));
         }
 
         [TestMethod]
@@ -261,7 +261,7 @@ namespace Privodex.ZALRODEX.AssetMan.TestLogic
             AssetType type = new AssetType();
 
             // Assert
-            Assert.IsFalse(user.HasTransferPrivilege(TransferPrivileges.Target, type));
+            Assert.IsFalse(user.HasTransferPrivilege(TransferPrivileges.RequestTransfer, type));
         }
 
         [TestMethod]
@@ -270,12 +270,12 @@ namespace Privodex.ZALRODEX.AssetMan.TestLogic
             // Setup
             User user = new User();
             Role role = new Role();
-            role.DefaultPrivilege = TransferPrivileges.Target;
+            role.DefaultPrivilege = TransferPrivileges.RequestTransfer;
             user.Roles.Add(role);
             AssetType type = new AssetType();
 
             // Assert
-            Assert.IsTrue(user.HasTransferPrivilege(TransferPrivileges.Target, type));
+            Assert.IsTrue(user.HasTransferPrivilege(TransferPrivileges.RequestTransfer, type));
         }
 
         [TestMethod]
@@ -291,11 +291,11 @@ namespace Privodex.ZALRODEX.AssetMan.TestLogic
             // Privileges are set after the entry is linked to both the role and the type. The
             // check must therefore read the current value and not one captured when the entry was
             // added.
-            tp.Privileges = TransferPrivileges.Target;
+            tp.Privileges = TransferPrivileges.RequestTransfer;
             user1.Roles.Add(roleOne);
 
             // Exercise / Assert
-            Assert.IsTrue(user1.HasTransferPrivilege(TransferPrivileges.Target, at));
+            Assert.IsTrue(user1.HasTransferPrivilege(TransferPrivileges.RequestTransfer, at));
         }
 
         /// <summary>
@@ -311,12 +311,12 @@ namespace Privodex.ZALRODEX.AssetMan.TestLogic
             AssetType at = new AssetType();
             Role roleOne = new Role() 
             {
-                DefaultPrivilege = TransferPrivileges.Target,
+                DefaultPrivilege = TransferPrivileges.RequestTransfer,
             };
             TransferPrivilege tp = new TransferPrivilege();
             roleOne.TransferPrivileges.Add(tp);
             at.TransferPrivileges.Add(tp);
-            tp.Privileges = TransferPrivileges.Uncheckin;
+            tp.Privileges = TransferPrivileges.VerifyTransfer;
             // The test only proves that the type-specific privilege replaces the role's default if
             // the two sets share no flags. With overlap, a false result could come from the shared
             // bit rather than from the override.
@@ -324,7 +324,7 @@ namespace Privodex.ZALRODEX.AssetMan.TestLogic
             user1.Roles.Add(roleOne);
 
             // Exercise / Assert
-            Assert.IsFalse(user1.HasTransferPrivilege(TransferPrivileges.Target, at));
+            Assert.IsFalse(user1.HasTransferPrivilege(TransferPrivileges.RequestTransfer, at));
         }
 
         [TestMethod]
@@ -334,17 +334,17 @@ namespace Privodex.ZALRODEX.AssetMan.TestLogic
             User user = new User();
             Role role1 = new Role()
             {
-                Privileges = SystemPrivileges.Checkout,
+                Privileges = SystemPrivileges.ProxyTransfer,
             };
             user.Roles.Add(role1);
             Role role2 = new Role()
             {
-                Privileges = SystemPrivileges.Track
+                Privileges = SystemPrivileges.ControlAssets
             };
             user.Roles.Add(role2);
 
             // Exercise / Assert
-            Assert.AreEqual(SystemPrivileges.Track | SystemPrivileges.Checkout, user.SystemPrivileges);
+            Assert.AreEqual(SystemPrivileges.ControlAssets | SystemPrivileges.ProxyTransfer, user.SystemPrivileges);
         }
 
         [TestMethod()]
@@ -353,11 +353,11 @@ namespace Privodex.ZALRODEX.AssetMan.TestLogic
             // Setup
             User user = new User();
             AssetType at = new AssetType();
-            TransferPrivileges tp = TransferPrivileges.Target;
+            TransferPrivileges tp = TransferPrivileges.RequestTransfer;
             Role role = new Role()
                 {   
                     DefaultPriority = 10, 
-                    DefaultPrivilege = TransferPrivileges.Target,
+                    DefaultPrivilege = TransferPrivileges.RequestTransfer,
                 };
             TransferPrivilege tp1 = new TransferPrivilege();
             at.TransferPrivileges.Add(tp1);
@@ -409,7 +409,7 @@ namespace Privodex.ZALRODEX.AssetMan.TestLogic
             // The only existing transfer of asset1 goes to this same user. Both assets are still
             // expected as available now, so the user's own holding does not block the user.
             var transfer = asset1.Transfer(user, location);
-            transfer.Use = Uses.Transfer;
+            transfer.Use = Uses.None;
             DbMgr.Save(transfer);
 
             // Exercise
@@ -441,9 +441,9 @@ namespace Privodex.ZALRODEX.AssetMan.TestLogic
             type.Assets.Add(asset3);
             Asset asset4 = new Asset();
             type.Assets.Add(asset4);
-            Role highRole = new Role("highRole") { DefaultPrivilege = TransferPrivileges.Target, DefaultPriority = 20 };
-            Role medRole = new Role("medRole") { DefaultPrivilege = TransferPrivileges.Target, DefaultPriority = 15 };
-            Role lowRole = new Role("lowRole") { DefaultPrivilege = TransferPrivileges.Target, DefaultPriority = 10 };
+            Role highRole = new Role("highRole") { DefaultPrivilege = TransferPrivileges.RequestTransfer, DefaultPriority = 20 };
+            Role medRole = new Role("medRole") { DefaultPrivilege = TransferPrivileges.RequestTransfer, DefaultPriority = 15 };
+            Role lowRole = new Role("lowRole") { DefaultPrivilege = TransferPrivileges.RequestTransfer, DefaultPriority = 10 };
             User highUser = new User("highUser");
             highUser.Roles.Add(highRole);
             User lowUser = new User("lowUser");
@@ -452,8 +452,8 @@ namespace Privodex.ZALRODEX.AssetMan.TestLogic
             medUser.Roles.Add(medRole);
 
             // Exercise
-            Transfer t = highUser.TakePossession(asset2, DateTime.Now.AddDays(1), new Privodex.ZALRODEX.AssetMan.Logic.Location(), Uses.SavedTransfer, null);
-            Transfer t2 = lowUser.TakePossession(asset3, DateTime.Now.AddDays(1), new Privodex.ZALRODEX.AssetMan.Logic.Location(), Uses.Checkout, null);
+            Transfer t = highUser.TakePossession(asset2, DateTime.Now.AddDays(1), new Privodex.ZALRODEX.AssetMan.Logic.Location(), Uses.Private, null);
+            Transfer t2 = lowUser.TakePossession(asset3, DateTime.Now.AddDays(1), new Privodex.ZALRODEX.AssetMan.Logic.Location(), Uses.Private, null);
             DateTime possessionTime = DateTime.Now.AddHours(1);
             // Because medUser might have to inherit the rights of highUser after losing access to asset2
             DateTime revertTime = DateTime.Now.AddDays(3);

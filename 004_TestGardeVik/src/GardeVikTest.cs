@@ -1,3 +1,4 @@
+using Privodex.ZALRODEX.AssetMan.TestLogic;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 
 namespace TestGardeVik

@@ -3,6 +3,7 @@ namespace TestGardeVik {
     using System.CodeDom.Compiler;
     using System.Diagnostics;
     using Microsoft.VisualStudio.TestTools.UnitTesting;
+    using Privodex.ZALRODEX.AssetMan.TestLogic;
     
     
     [GeneratedCode("Microsoft.VisualStudio.TestTools.UnitTestGeneration", "1.0.0.0")]
