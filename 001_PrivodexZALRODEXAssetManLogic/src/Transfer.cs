@@ -121,7 +121,7 @@ namespace Privodex.ZALRODEX.AssetMan.Logic
         {
             // An unverified move to a new location has not occurred even once its date has passed,
             // so it can still be canceled.
-            get { return When < DateTime.Now &&
+            get { return Asset != null && When < DateTime.Now &&
                 (!IsVerificationRequired || HasBeenVerified); }
         }
 
