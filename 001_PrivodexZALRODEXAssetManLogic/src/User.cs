@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Configuration;
 using System.Globalization;
+using System.Net.Configuration;
 using System.Net.Mail;
 using System.Reflection;
 using Iesi.Collections;
@@ -148,6 +150,14 @@ namespace Privodex.ZALRODEX.AssetMan.Logic
         public void SendEmail(MailMessage message)
         {
             var smtp = new SmtpClient();
+            // Mono's SmtpClient takes only the network settings from system.net/mailSettings, so a
+            // pickup folder set there is applied here, as the .NET Framework does by itself.
+            var settings = (SmtpSection)ConfigurationManager.GetSection("system.net/mailSettings/smtp");
+            if (settings != null && settings.DeliveryMethod == SmtpDeliveryMethod.SpecifiedPickupDirectory)
+            {
+                smtp.DeliveryMethod = settings.DeliveryMethod;
+                smtp.PickupDirectoryLocation = settings.SpecifiedPickupDirectory.PickupDirectoryLocation;
+            }
             smtp.SendCompleted += SendCompletedCallback;
             try
             {
