@@ -11,7 +11,7 @@ grep -q "ldap.campus.example" /etc/hosts || echo "127.0.0.1 ldap.campus.example"
 
 if ! mariadb --protocol=tcp -h127.0.0.1 -uassetman -passetman -e "select 1" assetman >/dev/null 2>&1; then
     if ! mariadb-admin --socket=$state/mysqld.sock ping >/dev/null 2>&1; then
-        [ -d $state/mysql ] || mariadb-install-db --datadir=$state/mysql --user=root >$state/mysql-install.log
+        [ -d $state/mysql ] || mariadb-install-db --datadir=$state/mysql --user=root >$state/mysql-install.log 2>&1
         setsid mariadbd --datadir=$state/mysql --user=root --bind-address=127.0.0.1 --port=3306 \
             --socket=$state/mysqld.sock --pid-file=$state/mysqld.pid --skip-name-resolve \
             >$state/mysqld.log 2>&1 < /dev/null &

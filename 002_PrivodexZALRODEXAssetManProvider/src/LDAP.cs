@@ -108,7 +108,7 @@ namespace Privodex.Utilities.LDAP
         private static string Value(SearchResult account, string name)
         {
             ResultPropertyValueCollection values = account.Properties[name];
-            return values.Count > 0 ? values[0].ToString() : null;
+            return values != null && values.Count > 0 ? values[0].ToString() : null;
         }
     }
 }

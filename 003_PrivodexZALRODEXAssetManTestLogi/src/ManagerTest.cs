@@ -2,6 +2,7 @@ namespace Privodex.ZALRODEX.AssetMan.TestLogic
 {
     using System;
     using System.Collections.Generic;
+    using System.Linq;
     using Privodex.ZALRODEX.AssetMan.Logic;
     using Microsoft.VisualStudio.TestTools.UnitTesting;
     using MyNHibernateContrib;
@@ -316,6 +317,84 @@ namespace Privodex.ZALRODEX.AssetMan.TestLogic
             Assert.AreEqual(1, result.Count);
             Assert.IsTrue(result.Contains(trans2), "GetTransfersFor" +
                 "AssetInTimeRange did not return the expected transfer.");
+        }
+
+        /// <summary>
+        /// Sign-in through GardeVik saves a directory user with the roles its hints select, finds
+        /// the same user next time, and refuses a wrong or empty password.
+        /// </summary>
+        [TestMethod]
+        public void AuthenticateTest()
+        {
+            User user = db.Authenticate("jdoe42", "jdoe42-secret");
+            Assert.AreEqual("Doe", user.Surname);
+            Assert.AreEqual("jdoe42@campus.example", user.Email);
+            CollectionAssert.AreEquivalent(new[] { "SELMENIX user", "Engineering & Technology student",
+                "School of Technology student", "Information Technology student" },
+                user.Roles.Select(r => r.Name).ToArray());
+            DbMgr.RestartSession();
+            Assert.AreEqual(user.Id, db.Authenticate("jdoe42", "jdoe42-secret").Id);
+            Assert.AreEqual(1, DbMgr.GetList<User>().Count);
+            Assert.IsNull(db.Authenticate("jdoe42", "wrong"));
+            Assert.IsNull(db.Authenticate("jdoe42", ""));
+        }
+
+        /// <summary>The look-ups by name and tag, each with a hit and a miss.</summary>
+        [TestMethod]
+        public void FindByNameTest()
+        {
+            Manager.AddTestData();
+            Assert.AreEqual("Dell", db.FindVendorByName("Dell").Name);
+            Assert.AreEqual("HP", db.FindAssetTypeByName("CPU Box").Vendor.Name);
+            CollectionAssert.AreEquivalent(new[] { "Keyboard", "Mouse", "CPU Box" },
+                db.SearchAssetTypeByName("o").Select(t => t.Name).ToArray());
+            Assert.AreEqual("white", db.FindAssetByAssetTag("345").Single().IdentifyingDescription);
+            Assert.AreEqual("London", db.FindLocationByName("London").Name);
+            Assert.AreEqual(5, db.FindRoleByName("Low role").DefaultPriority);
+            Assert.IsNull(db.FindVendorByName("Acme"));
+            Assert.IsNull(db.FindAssetTypeByName("Key"));
+            Assert.AreEqual(0, db.SearchAssetTypeByName("Projector").Count);
+            Assert.AreEqual(0, db.FindAssetByAssetTag("999").Count);
+            Assert.IsNull(db.FindLocationByName("Paris"));
+            Assert.IsNull(db.FindRoleByName("Janitor"));
+        }
+
+        /// <summary>
+        /// A user's transfers: one past on one asset, one future on another asset that has no
+        /// transfer active now.
+        /// </summary>
+        [TestMethod]
+        public void FindTransfersForUserTest()
+        {
+            AssetType type = new AssetType();
+            Asset first = new Asset(), second = new Asset();
+            type.Assets.Add(first);
+            type.Assets.Add(second);
+            User user = new User("holder");
+            Transfer past = first.Transfer(user, new Location());
+            past.When = DateTime.Now.AddDays(-1);
+            Transfer future = second.Transfer(user, new Location());
+            future.When = DateTime.Now.AddDays(1);
+            DbMgr.Save(type);
+
+            CollectionAssert.AreEqual(new[] { past, future }, db.FindTransfersByUser(user).ToArray());
+            CollectionAssert.AreEqual(new[] { past }, db.FindActiveTransfersForUser(user).ToArray());
+            CollectionAssert.AreEqual(new[] { future }, db.FindFutureTransfersForUser(user).ToArray());
+            Assert.AreEqual(future, db.GetPastTransferNearestByDateForAsset(second, DateTime.Now.AddDays(2)));
+            Assert.IsNull(db.GetPastTransferNearestByDateForAsset(second, DateTime.Now));
+        }
+
+        /// <summary>The seed roles and locations, then Manager.AddTestData and the assets in use.</summary>
+        [TestMethod]
+        public void AddTestDataTest()
+        {
+            Manager.AddTestData();
+            Assert.IsTrue(db.FindRoleByName("Secretary").Privileges.HasFlag(SystemPrivileges.ProxyTransfer));
+            Assert.IsNotNull(db.FindLocationByName("Out"));
+            AssetType keyboard = db.FindAssetTypeByName("Keyboard");
+            Assert.AreEqual(2, db.GetAssetsInSomeUse(keyboard, Uses.None, DateTime.Now).Count);
+            Assert.AreEqual(0, db.GetAssetsInSomeUse(keyboard, Uses.Private, DateTime.Now.AddDays(2)).Count);
+            Assert.AreEqual(0, db.GetAssetsInSomeUse(db.FindAssetTypeByName("Mouse"), Uses.None, DateTime.Now).Count);
         }
     } 
 }

@@ -231,5 +231,51 @@ namespace Privodex.ZALRODEX.AssetMan.TestLogic
             target.When = DateTime.Now.AddDays(-1);
             Assert.IsTrue(target.HasOccurred, "Transfer.HasOccurred was not true when transfer happened in the past.");
         }
+
+        /// <summary>
+        /// Approval then verification, and their refusals; cancellation by priority; cancelling a
+        /// check-out with its check-in.
+        /// </summary>
+        [TestMethod()]
+        public void ApprovalWorkflowTest()
+        {
+            AssetType type = new AssetType();
+            Asset asset = new Asset();
+            type.Assets.Add(asset);
+            User student = new User("student"), clerk = new User("clerk"), peer = new User("peer");
+            new Role { DefaultPriority = 10, DefaultPrivilege = TransferPrivileges.RequestTransfer }.Users.Add(student);
+            new Role { DefaultPriority = 10, DefaultPrivilege = TransferPrivileges.All }.Users.Add(peer);
+            Role clerks = new Role();
+            clerks.Users.Add(clerk);
+            TransferPrivilege granted = new TransferPrivilege { Privileges = TransferPrivileges.All, Priority = 20 };
+            clerks.TransferPrivileges.Add(granted);
+            type.TransferPrivileges.Add(granted);
+            Transfer first = asset.Transfer(clerk, new Location());
+            first.When = DateTime.Now.AddDays(-1);
+            Transfer move = asset.Transfer(student, new Location());
+            move.When = DateTime.Now.AddDays(1);
+            DbMgr.Save(asset);
+
+            Assert.ThrowsException<InvalidOperationException>(() => clerk.ApproveTransfer(first));
+            Assert.ThrowsException<InvalidOperationException>(() => clerk.VerifyTransfer(first));
+            Assert.ThrowsException<InvalidOperationException>(() => clerk.VerifyTransfer(move));
+            Assert.ThrowsException<PolicyViolationException>(() => student.ApproveTransfer(move));
+            clerk.ApproveTransfer(move);
+            Assert.ThrowsException<InvalidOperationException>(() => clerk.ApproveTransfer(move));
+            Assert.ThrowsException<PolicyViolationException>(() => student.VerifyTransfer(move));
+            clerk.VerifyTransfer(move);
+            Assert.AreSame(clerk, move.VerifiedBy);
+            Assert.ThrowsException<InvalidOperationException>(() => clerk.VerifyTransfer(move));
+
+            Assert.ThrowsException<PolicyViolationException>(() => move.Cancel(peer));
+            move.Cancel(clerk);
+            Assert.AreSame(clerk, move.CanceledBy);
+
+            Transfer checkout = student.TakePossession(asset, DateTime.Now.AddDays(2), new Location(), Uses.Private, DateTime.Now.AddDays(3));
+            Transfer checkin = checkout.GetNextTransfer();
+            student.CancelTransferPair(checkout, checkin);
+            Assert.AreSame(student, checkout.CanceledBy);
+            Assert.AreSame(student, checkin.CanceledBy);
+        }
     }
 }

@@ -1,5 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
+using System.IO;
+using System.Linq;
+using System.Net.Configuration;
+using System.Net.Mail;
+using System.Threading;
 using NHibernate;
 using Privodex.ZALRODEX.AssetMan.Logic;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
@@ -470,6 +476,54 @@ namespace Privodex.ZALRODEX.AssetMan.TestLogic
             Assert.IsTrue(nowAvailable.Contains(asset1));
             Assert.IsTrue(nowAvailable.Contains(asset4));
             Assert.IsTrue(later.Contains(asset3));
+        }
+
+        /// <summary>
+        /// Taking a count of an asset type with a return date, and a count too large; handing an
+        /// asset to another user with and without ProxyTransfer.
+        /// </summary>
+        [TestMethod]
+        public void TakeAndTransferPossessionTest()
+        {
+            AssetType type = new AssetType();
+            Asset a1 = new Asset(), a2 = new Asset();
+            type.Assets.Add(a1);
+            type.Assets.Add(a2);
+            User keeper = new User("keeper"), user = new User("taker");
+            new Role { DefaultPrivilege = TransferPrivileges.RequestTransfer }.Users.Add(user);
+            Location shelf = new Location("shelf");
+            a1.Transfer(keeper, shelf).When = DateTime.Now.AddDays(-1);
+            a2.Transfer(keeper, shelf).When = DateTime.Now.AddDays(-1);
+            DbMgr.Save(type);
+            DateTime start = DateTime.Now.AddDays(1), back = start.AddDays(1);
+
+            IList<Transfer> taken = user.TakePossession(type, 1, start, new Location("lab"), Uses.Private, back);
+            Assert.AreEqual(1, taken.Count);
+            Assert.AreSame(user, taken[0].ResponsibleUser);
+            Transfer checkin = taken[0].GetNextTransfer();
+            Assert.AreSame(keeper, checkin.ResponsibleUser);
+            Assert.AreSame(shelf, checkin.Where);
+            Assert.AreEqual(back, checkin.When);
+            Assert.ThrowsException<ArgumentOutOfRangeException>(() => user.TakePossession(type, 3, start, shelf, Uses.Private, null));
+
+            Assert.ThrowsException<PolicyViolationException>(() => keeper.TransferPossession(user, a2, start, shelf, Uses.Public, null));
+            keeper.Roles.Add(new Role { Privileges = SystemPrivileges.ProxyTransfer });
+            Assert.AreSame(user, keeper.TransferPossession(user, a2, start, shelf, Uses.Public, null).ResponsibleUser);
+        }
+
+        /// <summary>SendEmail writes the message into the pickup folder that App.config sets.</summary>
+        [TestMethod]
+        public void SendEmailTest()
+        {
+            string folder = ((SmtpSection)ConfigurationManager.GetSection("system.net/mailSettings/smtp"))
+                .SpecifiedPickupDirectory.PickupDirectoryLocation;
+            Directory.CreateDirectory(folder);
+            string subject = Guid.NewGuid().ToString();
+            new User().SendEmail(new MailMessage("assetman@campus.example", "jdoe42@campus.example", subject, "Hello"));
+            Func<bool> delivered = () => Directory.GetFiles(folder).Any(f => File.ReadAllText(f).Contains(subject));
+            for (int i = 0; i < 50 && !delivered(); i++)
+                Thread.Sleep(100);
+            Assert.IsTrue(delivered());
         }
 	}
 }

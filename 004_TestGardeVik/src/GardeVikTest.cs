@@ -1,5 +1,7 @@
 using Privodex.ZALRODEX.AssetMan.TestLogic;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
+using Privodex.ZALRODEX.AssetMan.Logic;
+using Privodex.ZALRODEX.AssetMan.Providers;
 
 namespace TestGardeVik
 {
@@ -39,6 +41,23 @@ namespace TestGardeVik
             string[] actual;
             actual = Privodex.ZALRODEX.AssetMan.Providers.GardeVik.GetHintsForEngineeringUser(username);
             CollectionAssert.AreEquivalent(expected, actual);
+        }
+
+        /// <summary>
+        ///CreateNewUser fills the user from the directory and marks an administrator; AuthenticateSelmenix
+        ///binds with the department account
+        ///</summary>
+        [TestMethod]
+        public void CreateNewUserTest()
+        {
+            string hints;
+            User user = new GardeVik().CreateNewUser("adminuser1", "adminuser1-secret", out hints);
+            Assert.AreEqual("adminuser1", user.Username);
+            Assert.AreEqual("Ada Admin", user.GivenName + " " + user.Surname);
+            Assert.AreEqual("801-555-0101", user.Telephone);
+            StringAssert.EndsWith(hints, " Administrator");
+            Assert.IsTrue(GardeVik.AuthenticateSelmenix("jdoe42", "jdoe42-secret"));
+            Assert.IsFalse(GardeVik.AuthenticateSelmenix("jdoe42", "wrong"));
         }
     }
 }
