@@ -34,20 +34,18 @@ namespace MyNHibernateContrib.TwoWayCollections
     /// A set over a mapped set of children: Add makes this parent the child's Parent, taking the
     /// child out of the collection of the parent it had, and Remove clears the child's Parent.
     /// </summary>
-    public class TwoWaySet<TChild, TParent> : ITwoWayCollection<TChild, TParent>
+    public class TwoWaySet<TChild, TParent> : SetView<TChild>, ITwoWayCollection<TChild, TParent>
         where TChild : class, IParentReferencingNode<TChild, TParent>
         where TParent : class, IReferenceableParent<TChild, TParent>
     {
         private readonly TParent parent;
-        private readonly ISet<TChild> set;
 
-        public TwoWaySet(TParent parent, ISet<TChild> set)
+        public TwoWaySet(TParent parent, ISet<TChild> set) : base(set)
         {
             this.parent = parent;
-            this.set = set;
         }
 
-        public void Add(TChild item)
+        public override void Add(TChild item)
         {
             TParent previous = item.Parent;
             if (previous != null && !ReferenceEquals(previous, parent))
@@ -56,7 +54,7 @@ namespace MyNHibernateContrib.TwoWayCollections
             set.Add(item);
         }
 
-        public bool Remove(TChild item)
+        public override bool Remove(TChild item)
         {
             if (!SetOperations.Remove(set, item))
                 return false;
@@ -64,43 +62,34 @@ namespace MyNHibernateContrib.TwoWayCollections
             return true;
         }
 
-        public void Clear()
+        public override void Clear()
         {
             foreach (TChild item in set)
                 item.Parent = null;
             set.Clear();
         }
-
-        public bool Contains(TChild item) { return set.Contains(item); }
-        public void CopyTo(TChild[] array, int arrayIndex) { set.CopyTo(array, arrayIndex); }
-        public int Count { get { return set.Count; } }
-        public bool IsReadOnly { get { return false; } }
-        public IEnumerator<TChild> GetEnumerator() { return set.GetEnumerator(); }
-        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 
     /// <summary>A set over one side of a many-to-many link: Add and Remove update the other side too.</summary>
-    public class ManyToManySet<T, TOwner> : ICollection<T>
+    public class ManyToManySet<T, TOwner> : SetView<T>
         where T : IManyToManyNode<T, TOwner>
         where TOwner : IManyToManyNode<TOwner, T>
     {
         private readonly TOwner owner;
-        private readonly ISet<T> set;
 
-        public ManyToManySet(TOwner owner, ISet<T> set)
+        public ManyToManySet(TOwner owner, ISet<T> set) : base(set)
         {
             this.owner = owner;
-            this.set = set;
         }
 
-        public void Add(T item)
+        public override void Add(T item)
         {
             // The other side's Add finds the owner already linked back and stops there.
             if (set.Add(item))
                 item.Collection.Add(owner);
         }
 
-        public bool Remove(T item)
+        public override bool Remove(T item)
         {
             if (!SetOperations.Remove(set, item))
                 return false;
@@ -108,12 +97,26 @@ namespace MyNHibernateContrib.TwoWayCollections
             return true;
         }
 
-        public void Clear()
+        public override void Clear()
         {
             foreach (T item in new List<T>(set))
                 Remove(item);
         }
+    }
 
+    /// <summary>A collection over a mapped set, whose changes keep the other side in step.</summary>
+    public abstract class SetView<T> : ICollection<T>
+    {
+        protected readonly ISet<T> set;
+
+        protected SetView(ISet<T> set)
+        {
+            this.set = set;
+        }
+
+        public abstract void Add(T item);
+        public abstract bool Remove(T item);
+        public abstract void Clear();
         public bool Contains(T item) { return set.Contains(item); }
         public void CopyTo(T[] array, int arrayIndex) { set.CopyTo(array, arrayIndex); }
         public int Count { get { return set.Count; } }
