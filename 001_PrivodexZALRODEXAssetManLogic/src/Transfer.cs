@@ -120,7 +120,7 @@ namespace Privodex.ZALRODEX.AssetMan.Logic
         public bool HasOccurred
         {
             // An unverified move to a new location has not occurred even once its date has passed,
-            // so it can still be canceled.
+            // so it can still be canceled; a transfer of no asset has not occurred either.
             get { return Asset != null && When < DateTime.Now &&
                 (!IsVerificationRequired || HasBeenVerified); }
         }
