@@ -56,7 +56,7 @@ namespace MyNHibernateContrib.TwoWayCollections
 
         public override bool Remove(TChild item)
         {
-            if (!SetOperations.Remove(set, item))
+            if (!RemoveFromSet(item))
                 return false;
             item.Parent = null;
             return true;
@@ -91,7 +91,7 @@ namespace MyNHibernateContrib.TwoWayCollections
 
         public override bool Remove(T item)
         {
-            if (!SetOperations.Remove(set, item))
+            if (!RemoveFromSet(item))
                 return false;
             item.Collection.Remove(owner);
             return true;
@@ -123,15 +123,12 @@ namespace MyNHibernateContrib.TwoWayCollections
         public bool IsReadOnly { get { return false; } }
         public IEnumerator<T> GetEnumerator() { return set.GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
-    }
 
-    internal static class SetOperations
-    {
         /// <summary>
-        /// Removes an item; an entity's hash changes when it is saved, so a set may hold it under
+        /// Removes an item; an entity's hash changes when it is saved, so the set may hold it under
         /// the hash it had before, and is then filled anew under the current hashes.
         /// </summary>
-        internal static bool Remove<T>(ISet<T> set, T item)
+        protected bool RemoveFromSet(T item)
         {
             if (set.Remove(item))
                 return true;
