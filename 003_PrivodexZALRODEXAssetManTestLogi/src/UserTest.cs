@@ -476,6 +476,9 @@ namespace Privodex.ZALRODEX.AssetMan.TestLogic
             Assert.IsTrue(nowAvailable.Contains(asset1));
             Assert.IsTrue(nowAvailable.Contains(asset4));
             Assert.IsTrue(later.Contains(asset3));
+            // A window that closes before asset2 and asset3 change hands leaves all four free.
+            medUser.GetPossessionOptions(type, possessionTime, possessionTime.AddHours(1), out nowAvailable, out later);
+            Assert.AreEqual<int>(4, nowAvailable.Count);
         }
 
         /// <summary>
