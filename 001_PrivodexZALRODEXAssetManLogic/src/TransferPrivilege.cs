@@ -83,7 +83,7 @@ namespace Privodex.ZALRODEX.AssetMan.Logic
 			return hashCodeString.GetHashCode();
 		}
 
-		public int Id
+		public virtual int Id
 		{
 			get { return id; }
 			set { id = value; }
