@@ -2,6 +2,7 @@ namespace Privodex.ZALRODEX.AssetMan.TestLogic
 {
     using System;
     using System.Collections.Generic;
+    using System.Globalization;
     using System.Linq;
     using Privodex.ZALRODEX.AssetMan.Logic;
     using Microsoft.VisualStudio.TestTools.UnitTesting;
@@ -108,12 +109,11 @@ namespace Privodex.ZALRODEX.AssetMan.TestLogic
             verifier.Users.Add(someone);
 
             Transfer transfer1 = asset.Transfer(user, orgin);
-            // These dates are parsed with the current culture, so "2/1/2005" can mean February 1
-            // or January 2, and the query dates "1/2/2005" and "2/2/2005" move with it.
-            transfer1.When = DateTime.Parse("1/1/2005");
+            // These dates are month first whatever the current culture: "2/1/2005" is February 1.
+            transfer1.When = DateTime.Parse("1/1/2005", CultureInfo.InvariantCulture);
 
             Transfer transfer2 = asset.Transfer(user, dest);
-            transfer2.When = DateTime.Parse("2/1/2005");
+            transfer2.When = DateTime.Parse("2/1/2005", CultureInfo.InvariantCulture);
             // The assertions that follow depend on transfer2 needing verification; if the roles
             // change so it doesn't, the test stops as inconclusive rather than failing on a wrong
             // premise.
@@ -122,7 +122,7 @@ namespace Privodex.ZALRODEX.AssetMan.TestLogic
                 "transfer need verification.");
 
             Transfer transfer3 = asset.Transfer(user, orgin);
-            transfer3.When = DateTime.Parse("3/1/2005");
+            transfer3.When = DateTime.Parse("3/1/2005", CultureInfo.InvariantCulture);
 
             DbMgr.Save(asset);
             DbMgr.Commit();
@@ -130,14 +130,14 @@ namespace Privodex.ZALRODEX.AssetMan.TestLogic
             // Only transfer1 is dated on or before the query time here, so it should be the active
             // one.
             Transfer trans = db.GetActiveTransferForAsset(asset, 
-                DateTime.Parse("1/2/2005"));
+                DateTime.Parse("1/2/2005", CultureInfo.InvariantCulture));
 
             Assert.AreEqual(transfer1, trans, "Manager." +
                 "GetActiveTransferForAsset did not return the expected " +
                 "value.");
 
             trans = db.GetActiveTransferForAsset(asset, DateTime.Parse
-                ("2/2/2005"));
+                ("2/2/2005", CultureInfo.InvariantCulture));
 
             //The transfer to dest should not be  
             //valid until it is approved.
@@ -154,7 +154,7 @@ namespace Privodex.ZALRODEX.AssetMan.TestLogic
             transfer2.VerifiedBy = someone;
             DbMgr.Flush();
             trans = db.GetActiveTransferForAsset(asset, 
-                DateTime.Parse("2/2/2005"));
+                DateTime.Parse("2/2/2005", CultureInfo.InvariantCulture));
             Assert.AreEqual(transfer2, trans, "Manager.GetActiveTransferFor" +
                 "Asset did not return the expected value.");
 
@@ -164,7 +164,7 @@ namespace Privodex.ZALRODEX.AssetMan.TestLogic
             transfer3.VerifiedBy = someone;
             DbMgr.Flush();
             trans = db.GetActiveTransferForAsset(asset,
-                DateTime.Parse("2/2/2005"));
+                DateTime.Parse("2/2/2005", CultureInfo.InvariantCulture));
             Assert.AreEqual(transfer3, trans, "Manager.GetActiveTransferFor" +
                 "Asset did not return a 'future' transfer that had already " +
                 "been verified.");
