@@ -112,34 +112,36 @@ namespace Privodex.ZALRODEX.AssetMan.Providers
 
                     // there should only be one result
                     // if there is more than one, then the person belongs to multiple depatments
-                    SearchResultCollection results = searcher.FindAll();
-                    string userType = null;
-                    if (results.Count > 0)
+                    using (SearchResultCollection results = searcher.FindAll())
                     {
-                        // get the user type
-                        userType = results[0].Properties["SELMENIXUserType"][0] as string ?? System.Text.Encoding.ASCII.GetString(
-                              (byte[])results[0].Properties["SELMENIXUserType"][0]);
-                        hintsList.Add("et " + userType);
-
-                        // go through the results
-                        foreach (SearchResult sr in results)
+                        string userType = null;
+                        if (results.Count > 0)
                         {
-                            // regex pulls out the department folder
-                            // the rightmost match usually is the correct one, but there may be more than one
-                            MatchCollection matches = Regex.Matches(sr.Properties["adspath"][0].ToString(), @"\bou=([^,]+)");
+                            // get the user type
+                            userType = results[0].Properties["SELMENIXUserType"][0] as string ?? System.Text.Encoding.ASCII.GetString(
+                                  (byte[])results[0].Properties["SELMENIXUserType"][0]);
+                            hintsList.Add("et " + userType);
 
-                            foreach (Match match in matches)
+                            // go through the results
+                            foreach (SearchResult sr in results)
                             {
-                                string hint = match.Groups[1].Value + " " + userType;
-                                if ( ! hintsList.Contains(hint) )
-                                    hintsList.Add(hint);
-                            }
-                        }
+                                // regex pulls out the department folder
+                                // the rightmost match usually is the correct one, but there may be more than one
+                                MatchCollection matches = Regex.Matches(sr.Properties["adspath"][0].ToString(), @"\bou=([^,]+)");
 
-                    }
-                    else
-                    {
-                        hintsList.Add("nonCAEDMuser");
+                                foreach (Match match in matches)
+                                {
+                                    string hint = match.Groups[1].Value + " " + userType;
+                                    if ( ! hintsList.Contains(hint) )
+                                        hintsList.Add(hint);
+                                }
+                            }
+
+                        }
+                        else
+                        {
+                            hintsList.Add("nonCAEDMuser");
+                        }
                     }
 
 
@@ -182,13 +184,10 @@ namespace Privodex.ZALRODEX.AssetMan.Providers
                     {
                         searcher.Filter = string.Format("(cn={0})", EscapeLdapFilterValue(username));
                         searcher.SizeLimit = 1;
-                        searcher.Filter = "(objectClass=*)";
                         searcher.SearchScope = SearchScope.Subtree;
 
-                        // check for errors - won't be any
-                        searcher.FindOne();
-
-                        return (true); // User is valid
+                        // valid only if the search finds the user
+                        return (searcher.FindOne() != null);
                     }
                 } 
             }
@@ -216,16 +215,18 @@ namespace Privodex.ZALRODEX.AssetMan.Providers
 
                     // there should only be one result
                     // if there is more than one, then the person belongs to multiple depatments
-                    SearchResultCollection results = searcher.FindAll();
-                    foreach (SearchResult sr in results)
+                    using (SearchResultCollection results = searcher.FindAll())
                     {
-                        MatchCollection matches = Regex.Matches(sr.Properties["adspath"][0].ToString(), @"\bou=([^,]+)");
-
-                        foreach (Match match in matches)
+                        foreach (SearchResult sr in results)
                         {
-                            if (match.Groups[1].Value != "selmenix" && match.Groups[1].Value != "accounts")
+                            MatchCollection matches = Regex.Matches(sr.Properties["adspath"][0].ToString(), @"\bou=([^,]+)");
+
+                            foreach (Match match in matches)
                             {
-                                return match.Groups[1].Value;
+                                if (match.Groups[1].Value != "selmenix" && match.Groups[1].Value != "accounts")
+                                {
+                                    return match.Groups[1].Value;
+                                }
                             }
                         }
                     }
