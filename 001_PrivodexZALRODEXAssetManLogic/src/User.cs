@@ -162,21 +162,24 @@ namespace Privodex.ZALRODEX.AssetMan.Logic
             try
             {
                 // The message is passed as user state so the completion callback can log and
-                // dispose it. Only errors raised while starting the send reach these catch blocks;
-                // delivery failures arrive in SendCompletedCallback.
+                // dispose it and the client. Only errors raised while starting the send reach these
+                // catch blocks, which dispose both; delivery failures arrive in SendCompletedCallback.
                 smtp.SendAsync(message, message);
             }
             catch (SmtpFailedRecipientsException ex)
             {
                 Log.ErrorFormat("The Email could not be delivered to {0}", ex.FailedRecipient);
+                smtp.Dispose(); message.Dispose();
             }
             catch (SmtpException ex)
             {
                 Log.ErrorFormat(ex.Message);
+                smtp.Dispose(); message.Dispose();
             }
             catch (Exception ex)
             {
                 Log.ErrorFormat(ex.Message);
+                smtp.Dispose(); message.Dispose();
             }
         }
 
@@ -549,9 +552,10 @@ namespace Privodex.ZALRODEX.AssetMan.Logic
             {
                 Log.InfoFormat("Message sent.");
             }
-            // The message is disposed on success and failure alike, so callers must not reuse it
-            // after SendEmail.
+            // The message and the client are disposed on success and failure alike, so callers must
+            // not reuse the message after SendEmail.
             message.Dispose();
+            ((SmtpClient)sender).Dispose();
         }
 
 
