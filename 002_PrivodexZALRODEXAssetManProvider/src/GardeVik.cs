@@ -242,7 +242,7 @@ namespace Privodex.ZALRODEX.AssetMan.Providers
         /// </summary>
         /// <param name="value">Raw value</param>
         /// <returns>Escaped value, or an empty string for null</returns>
-        private static string EscapeLdapFilterValue(string value)
+        internal static string EscapeLdapFilterValue(string value)
         {
             if (value == null)
                 return string.Empty;

@@ -1,6 +1,6 @@
 using System;
 using System.DirectoryServices;
-using System.Text.RegularExpressions;
+using Privodex.ZALRODEX.AssetMan.Providers;
 
 namespace Privodex.Utilities.LDAP
 {
@@ -97,9 +97,7 @@ namespace Privodex.Utilities.LDAP
                 root.AuthenticationType = AuthenticationTypes.None;
                 using (DirectorySearcher searcher = new DirectorySearcher(root))
                 {
-                    // escape the filter's special characters as \hh
-                    searcher.Filter = string.Format("(uid={0})",
-                        Regex.Replace(username, @"[\\*()\0]", m => "\\" + ((int)m.Value[0]).ToString("x2")));
+                    searcher.Filter = string.Format("(uid={0})", GardeVik.EscapeLdapFilterValue(username));
                     return searcher.FindOne();
                 }
             }
