@@ -84,7 +84,7 @@ namespace Privodex.ZALRODEX.AssetMan.TestLogic
             assetType.TransferPrivileges.Add(tp);
             role.TransferPrivileges.Add(tp);
 
-            // If MultiDates were already the default, the reload check below would pass even if
+            // If Day were already the default, the reload check below would pass even if
             // the value were never stored.
             Debug.Assert(assetType.SchedulingResolution != SchedulingResolutions.Day, "Not good persistence since this is the default setting.");
             assetType.SchedulingResolution = SchedulingResolutions.Day;

@@ -102,7 +102,7 @@ namespace Privodex.ZALRODEX.AssetMan.TestLogic
         public void TakePossessionWithRevertOfFirstTransfer()
         {
             // The asset has no prior transfer here. Passing a revert date on this first transfer
-            // is expected to throw ApplicationException, even though the role grants Target by
+            // is expected to throw ApplicationException, even though the role grants RequestTransfer by
             // default.
             User user1 = new User();
             Role role = new Role()
@@ -305,8 +305,8 @@ namespace Privodex.ZALRODEX.AssetMan.TestLogic
         }
 
         /// <summary>
-        /// The role's DefaultPrivilege grants Target, but the role also has an explicit
-        /// TransferPrivilege for this asset type that grants only Uncheckin. The expected false
+        /// The role's DefaultPrivilege grants RequestTransfer, but the role also has an explicit
+        /// TransferPrivilege for this asset type that grants only VerifyTransfer. The expected false
         /// means the explicit entry wins over the default for that type.
         /// </summary>
         [TestMethod]
@@ -378,7 +378,7 @@ namespace Privodex.ZALRODEX.AssetMan.TestLogic
             tp2.Privileges = tp;
             role1.TransferPrivileges.Add(tp2);
             user.Roles.Add(role1);
-            // Three candidate priorities exist for Target on this type: the role default 10, tp1
+            // Three candidate priorities exist for RequestTransfer on this type: the role default 10, tp1
             // at 12 and tp2 at 15. The expected 15 means the highest value across all of the
             // user's roles is returned, not the first match and not the default.
             var expectedPriority = tp2.Priority;
