@@ -107,14 +107,14 @@ namespace Privodex.ZALRODEX.AssetMan.Logic
 				{
 					// Only transfers that have occurred count; a later pending transfer is
 					// skipped, and with none the result is null.
-					if (Convert.ToDateTime(transfer.When) > asOf && transfer.HasOccurred)
+					if (transfer.When > asOf && transfer.HasOccurred)
 					{
-						asOf = Convert.ToDateTime(transfer.When);
+						asOf = transfer.When;
 						mostRecent = transfer;
 					}
 				}
 
-				return (mostRecent == null) ? null : mostRecent;
+				return mostRecent;
 			}
 		}
 

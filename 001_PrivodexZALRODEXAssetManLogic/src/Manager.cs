@@ -450,9 +450,7 @@ namespace Privodex.ZALRODEX.AssetMan.Logic
             System.Diagnostics.Debug.Assert(found.Count == 1,
                 "A maximum of one result was expected.");
 
-            Transfer result = (Transfer)found[0];
-
-            return result;
+            return (Transfer)found[0];
         }
 
         public IList<Transfer> GetTransfersForAssetInTimeRange(Asset asset, DateTime? start, DateTime? finish)
@@ -487,7 +485,7 @@ namespace Privodex.ZALRODEX.AssetMan.Logic
             if (start != null && (found.Count == 0 || ((Transfer)found[0]).When > start) && found2.Count > 0)
                 final.Add((Transfer)found2[0]);
 
-            final.AddRange((System.Collections.Generic.IEnumerable<Transfer>)new MyNHibernateContrib.GenericCollections.IEnumerableWrapper<Transfer>(found));
+            final.AddRange(new MyNHibernateContrib.GenericCollections.IEnumerableWrapper<Transfer>(found));
 
             return final;
         }

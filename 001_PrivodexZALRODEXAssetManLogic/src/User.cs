@@ -420,7 +420,7 @@ namespace Privodex.ZALRODEX.AssetMan.Logic
 
             // A check-out needs the transfer active at the start so the asset can be handed back
             // to that holder and location on the revert date.
-            Transfer previousTransfer = asset.GetActiveTransfer(when), preemption = null;
+            Transfer previousTransfer = asset.GetActiveTransfer(when), checkin = null;
             if (revert != null && previousTransfer == null)
                 throw new ApplicationException(ExceptionStrings.CannotRevertFirstTransfer);
 
@@ -431,14 +431,14 @@ namespace Privodex.ZALRODEX.AssetMan.Logic
             // The check-in restores the earlier holder, location and use at the revert time.
             if (revert != null) // this is a check-out/in type transfer so the asset will be transfered back to the previous user
             {
-                preemption = asset.Transfer(previousTransfer.ResponsibleUser, previousTransfer.Where);
-                preemption.Notes = "Automatically generated check-in transfer.";
-                preemption.When = revert.Value;
-                preemption.Use = previousTransfer.Use;
+                checkin = asset.Transfer(previousTransfer.ResponsibleUser, previousTransfer.Where);
+                checkin.Notes = "Automatically generated check-in transfer.";
+                checkin.When = revert.Value;
+                checkin.Use = previousTransfer.Use;
             }
 
             // The second element is null when no revert date was given.
-            return new[] { transfer, preemption };
+            return new[] { transfer, checkin };
         }
 
         /// <summary>Approve a transfer for a User</summary>
