@@ -38,6 +38,7 @@ namespace Example
             if (user == null)
             {
                 Console.WriteLine("2. Sign-in failed for {0}.", args[0]);
+                DbMgr.EndSession();
                 return 1;
             }
             Console.WriteLine("2. Signed in: {0} {1} <{2}>, telephone {3}; roles: {4}",
